@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+
+namespace Lib.NasShare
+{
+    public sealed class NasOptions
+    {
+        public string Share { get; set; }
+
+        public string Temp { get; set; }
+
+        internal void EnsureDirectoriesCreate()
+        {
+            if (string.IsNullOrWhiteSpace(Share))
+            {
+                throw new ArgumentNullException(nameof(Share));
+            }
+
+            if (string.IsNullOrWhiteSpace(Temp))
+            {
+                throw new ArgumentNullException(nameof(Temp));
+            }
+
+            Directory.CreateDirectory(Share);
+
+            Temp = Path.Combine(Path.Combine(Path.GetTempPath()), Temp);
+            Directory.CreateDirectory(Temp);
+        }
+    }
+}
