@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 namespace Core.ClientService.DataContract
 {
     // Every fault type a method lists must also be registered below with a status code and an
-    // error code. The pair is what tells one fault from another on the wire. Codes 202/1 to 202/32
+    // error code. The pair is what tells one fault from another on the wire. Codes 202/1 to 202/33
     // are already taken and shared across all methods, so a new fault needs an unused pair.
     // Renumbering an existing entry would change how clients that are already deployed read that
     // fault.
@@ -53,6 +53,7 @@ namespace Core.ClientService.DataContract
     [FaultExceptionDefine(typeof(DongleValidateException), 202, 30)]
     [FaultExceptionDefine(typeof(WebAppClientException), 202, 31)]
     [FaultExceptionDefine(typeof(FileTooLargeException), 202, 32)]
+    [FaultExceptionDefine(typeof(TranslateReachLimitException), 202, 33)]
     [FaultExceptionDefine(typeof(AuthenticationException), 400, 1, "auth2.0 failed. eg. b")]
     public interface IClientService
     {
@@ -152,8 +153,9 @@ namespace Core.ClientService.DataContract
         [SecurityApiKey("sid")]
         Task<PreTranslateFileResult> PreTranslateFileAsync(PreTranslateFileParam param, Stream stream, Func<StepInfo, Task> cb, CancellationToken token);
 
-        // This method takes only an index and no stream. It therefore depends on a file prepared
-        // earlier in the same session, which points to PreTranslateFileAsync.
+        // This method takes the part's index and the engine type, and no stream. It therefore
+        // depends on a file prepared earlier in the same session, which points to
+        // PreTranslateFileAsync.
         // TaskCanceledException is declared, so cancelling the token reaches the caller as that
         // fault.
         [FaultException(typeof(WordsIsNotEnoughException))]
@@ -170,17 +172,18 @@ namespace Core.ClientService.DataContract
         [FaultException(typeof(PdfOperateException))]
         [FaultException(typeof(EngineTypeNotSupportTranslateException))]
         [FaultException(typeof(FileTooLargeException))]
+        [FaultException(typeof(TranslateReachLimitException))]
         [SecurityApiKey("sid")]
-        Task<FileResult> TranslateFileAsync(int index, Func<StepInfo, Task> cb, CancellationToken token);
+        Task<FileResult> TranslateFileAsync(TranslateFileParam param, Func<StepInfo, Task> cb, CancellationToken token);
 
-        // MergeFileAsync takes no arguments apart from the callback and the token. It works on
+        // MergeFileAsync takes only the engine type, the callback and the token. It works on
         // whatever the session already holds, so call it only after the translate steps have
         // finished.
         [FaultException(typeof(UserNotLoginedException))]
         [FaultException(typeof(UserLoginedOnOtherPlaceException))]
         [FaultException(typeof(DataCenterRequestException))]
         [SecurityApiKey("sid")]
-        Task<FileResult> MergeFileAsync(Func<StepInfo, Task> cb, CancellationToken token);
+        Task<FileResult> MergeFileAsync(MergeFileParam param, Func<StepInfo, Task> cb, CancellationToken token);
 
         // The stream holds the content to import, and param describes where it goes. Progress is
         // reported through the callback.
@@ -290,8 +293,8 @@ namespace Core.ClientService.DataContract
         [SecurityApiKey("sid")]
         Task<FileResult> SplitPdfAsync(SplitPdfParam param, Stream stream, Func<StepInfo, Task> cb, CancellationToken token);/*pdf拆分为多个*/
 
-        // MergePdfAsync takes a single stream, so all the input documents must arrive together in
-        // that one stream.
+        // MergePdfAsync and MergeWordAsync take one stream per input document, in the order of
+        // InputFileNameList.
         [FaultException(typeof(FileTypeIsNotSupportedException))]
         [FaultException(typeof(NotSupportOcrException))]
         [FaultException(typeof(NotEditablePdfException))]
@@ -304,7 +307,7 @@ namespace Core.ClientService.DataContract
         [FaultException(typeof(PdfOperateException))]
         [FaultException(typeof(DataCenterRequestException))]
         [SecurityApiKey("sid")]
-        Task<FileResult> MergePdfAsync(MergePdfParam param, Stream stream, Func<StepInfo, Task> cb, CancellationToken token);/*合并pdf*/
+        Task<FileResult> MergePdfAsync(MergePdfParam param, List<Stream> streams, Func<StepInfo, Task> cb, CancellationToken token);/*合并pdf*/
 
         [FaultException(typeof(FileTypeIsNotSupportedException))]
         [FaultException(typeof(NotSupportOcrException))]
@@ -318,7 +321,7 @@ namespace Core.ClientService.DataContract
         [FaultException(typeof(PdfOperateException))]
         [FaultException(typeof(DataCenterRequestException))]
         [SecurityApiKey("sid")]
-        Task<FileResult> MergeWordAsync(MergeWordParam param, Stream stream, Func<StepInfo, Task> cb, CancellationToken token);/*合并word*/
+        Task<FileResult> MergeWordAsync(MergeWordParam param, List<Stream> streams, Func<StepInfo, Task> cb, CancellationToken token);/*合并word*/
 
         // Of the document tools, only SplitWordAsync also declares TaskCanceledException.
         // Cancelling the token here arrives as that fault.
@@ -380,6 +383,11 @@ namespace Core.ClientService.DataContract
         [FaultException(typeof(DataCenterRequestException))]
         [SecurityApiKey("sid")]
         Task<FileResult> DecryptPdfAsync(DecryptPdfParam param, Stream stream, Func<StepInfo, Task> cb, CancellationToken token);/*pdf解密*/
+
+        // The document tools call back once their result file is ready, with the StepInfo that
+        // names it; this call fetches that file.
+        [SecurityApiKey("sid")]
+        Task<FileResult> GetFileResult(StepInfo step);
 
         [FaultException(typeof(UserNotLoginedException), 400)]
         [FaultException(typeof(UserLoginedOnOtherPlaceException), 400)]

@@ -58,15 +58,13 @@ namespace ChatUrlClient
                     // DongleInfo must be present whenever the server asks for the check.
                     var bytes = Dongle.EncryptionData(resultDataDto.Data.DongleInfo.UserDonglePWD, resultDataDto.Data.DongleInfo.Token);
                     responseLogin = httpClient.PostAsJsonAsync("api/App/SignInAsync", new LoginViewModel { Account = account, Password = pwd, DongleEncrypted = ByteToHexStr(bytes) }).Result;
+                    resultDataDto = responseLogin.Content.ReadAsAsync<ResultDataDto<SystemUserLoginResult>>().Result;
                 }
 
 
                 // Only the final response's status is checked; a failed first attempt followed by
                 // a successful retry passes.
                 responseLogin.EnsureSuccessStatusCode();
-                // The token comes from the first sign-in response; resultDataDto is not reassigned
-                // after the dongle retry, so a server that issues the token only on the second
-                // response would leave Data.Token unused here.
                 httpClient.DefaultRequestHeaders.Add("Authorization", "bearer " + resultDataDto.Data.Token);
 
             }

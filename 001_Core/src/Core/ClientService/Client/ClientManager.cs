@@ -19,6 +19,7 @@ using NetRpc;
 using NetRpc.Contract;
 using NetRpc.Grpc;
 using Polly;
+using File = System.IO.File;
 
 namespace Core.ClientService.Client
 {
@@ -691,7 +692,7 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 			using (new UberTraceId(_clientProxy.AdditionContextHeader))
 			{
 				return Proxy.PdfToImagePdfAsync(
-					new PdfToImagePdfParam()
+					new ToPdfParam()
 					{
 						InputFileName = Path.GetFileName(srcFullPath),
 					},
@@ -723,7 +724,7 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 			using (new UberTraceId(_clientProxy.AdditionContextHeader))
 			{
 				return Proxy.ExtractPdfPagesAsync(
-					new ExtractPdfPagesParam()
+					new ExtractPdfParam()
 					{
 						InputFileName = Path.GetFileName(srcFullPath),
 						PageNumList = pageNumList,
@@ -919,7 +920,7 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 			using (var stream = File.Open(srcFullPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			{
 				var result = await Proxy.GetWordPageCountAsync(
-					new GetWordPageCountParam()
+					new WordPageParam()
 					{
 						InputFileName = Path.GetFileName(srcFullPath)
 					},
@@ -1044,8 +1045,8 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 			CancellationToken token = default(CancellationToken))
 		{
 			string result;
-			var fileResult = await Proxy.TranslateFileAsync(
-				new TranslateFileAsyncParam()
+			var fileResult = await Proxy.TranslateFileByFileLibIdAsync(
+				new ExportFileParam()
 				{
 					FileLibId = fileLibId,
 					BilingualType = bilingualType,

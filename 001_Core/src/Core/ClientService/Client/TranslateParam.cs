@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Core.Model;
 
 namespace Core.ClientService.Client
@@ -45,5 +46,21 @@ namespace Core.ClientService.Client
         public int? PreviousPages { get; set; }
 
         public bool IsEnabledTerm { get; set; }
+
+        public TranslateType TranslateType { get; set; }
+
+        public List<string> Strategies { get; set; }
+
+        public bool IsPassthroughTag { get; set; }
+
+        public bool IsFilterTranslate { get; set; }
+
+        public bool IsLockPdfParagraph { get; set; }
+
+        public bool IsClearSourceTranslatedContentsColor { get; set; }
+
+        public bool IsStretchFullWidthSpace { get; set; }
+
+        public List<string> TranslatedStatusFilterConditions { get; set; }
     }
 }
