@@ -74,7 +74,7 @@ namespace Server
                 return header.StartsWith("bearer ", StringComparison.OrdinalIgnoreCase) ? header.Substring(7).Trim() : null;
             }
 
-            void MapLink(string action, string page, params string[] keys) => app.MapGet("api/App/" + action, (HttpRequest request) =>
+            void MapLink(string action, string page, bool langByName, params string[] keys) => app.MapGet("api/App/" + action, (HttpRequest request) =>
             {
                 var token = Token(request);
                 if (token == null || !tokens.TryGetValue(token, out var account))
@@ -82,17 +82,17 @@ namespace Server
                     return Results.Unauthorized();
                 }
 
-                var query = keys.Select(k => (k, (object)(k == "lang" ? Language(request.Query[k]) : request.Query[k].ToString())));
+                var query = keys.Select(k => (k, (object)(k == "lang" ? Language(request.Query[k], langByName) : request.Query[k].ToString())));
                 var link = StandIn.Link(webApp, page, query.Prepend(("user", account)).ToArray());
                 Console.WriteLine($"{action}: {link}");
                 return Results.Json(link);
             });
 
-            MapLink("CreateChatUrlAsync", "chat", "type", "lang");
-            MapLink("CreateThirdPartyChatUrlAsync", "chat", "productType", "lang");
-            MapLink("CreateTranslatedEditUrlAsync", "edit", "fileId", "fileName", "lang");
-            MapLink("CreateThirdPartyTranslatedEditUrlAsync", "edit", "productType", "fileId", "lang");
-            MapLink("CreateAlignUrlAsync", "align", "lang");
+            MapLink("CreateChatUrlAsync", "chat", false, "type", "lang");
+            MapLink("CreateThirdPartyChatUrlAsync", "chat", false, "productType", "lang");
+            MapLink("CreateTranslatedEditUrlAsync", "edit", true, "fileId", "fileName", "lang");
+            MapLink("CreateThirdPartyTranslatedEditUrlAsync", "edit", false, "productType", "fileId", "lang");
+            MapLink("CreateAlignUrlAsync", "align", false, "lang");
 
             app.MapGet("api/App/SignOutAsync", (HttpRequest request) =>
             {
@@ -109,8 +109,9 @@ namespace Server
             return app;
         }
 
-        // The language as sent, by value or by name, written by its name.
-        private static string Language(string lang) =>
-            Enum.TryParse<LanguageType>(lang, out var type) && Enum.IsDefined(type) ? type.ToString() : lang;
+        // The language, sent by its name or by its value as the endpoint takes it, written by its
+        // name; anything else stays as it came.
+        private static string Language(string lang, bool byName) =>
+            byName ? lang : int.TryParse(lang, out var value) && Enum.IsDefined((LanguageType)value) ? ((LanguageType)value).ToString() : lang;
     }
 }
