@@ -270,9 +270,11 @@ namespace Tests
             var tgt = Path.Combine(_dir, "merged");
             await ClientManager.MergePdfAsync(new List<string> { a, b }, tgt);
             await ClientManager.MergeWordAsync(new List<string> { b, a }, tgt);
+            await ClientManager.MergePdfAsync(new List<string> { a, a }, tgt);
 
             Assert.Equal("first second", File.ReadAllText(Path.Combine(tgt, "a_merged.pdf")));
             Assert.Equal("secondfirst ", File.ReadAllText(Path.Combine(tgt, "b_merged.docx")));
+            Assert.Equal("first first ", File.ReadAllText(Path.Combine(tgt, "a_merged (1).pdf")));
         }
 
         [Fact]
