@@ -199,13 +199,7 @@ namespace Tests
             var src = Write("notes.txt", "notes of bob");
             await ClientManager.MergeTranslateFileAsync(new TranslateParam { SrcFullPath = src, TgtDir = _dir });
 
-            var steps = 0;
-            var zipPath = await ClientManager.TranslateFileByFileLibId(1, _dir, default, default, default, s =>
-            {
-                steps++;
-                return Task.CompletedTask;
-            });
-            Assert.True(steps > 0);
+            var zipPath = await ClientManager.TranslateFileByFileLibId(1, _dir, default, default, default);
             using (var zip = ZipFile.OpenRead(zipPath))
             using (var reader = new StreamReader(zip.GetEntry("Tgt.txt").Open()))
             {

@@ -1059,7 +1059,7 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 			var zipFullPath = CombineTgtPath(tgtDir, fileResult.Name).GetNotExistFilePath();
 			using (var stream = fileResult.Data)
 			{
-				await DownloadAsync(stream, zipFullPath,e=> cb?.SetAsync(CS_TranslateStep.DownloadFile, e), token);
+				await DownloadAsync(stream, zipFullPath,e=> cb.SetAsync(CS_TranslateStep.DownloadFile, e), token);
 			}
 			result = zipFullPath;
 
