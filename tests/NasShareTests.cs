@@ -29,14 +29,15 @@ namespace Tests
             return services.BuildServiceProvider().GetRequiredService<IFileShareHelper>();
         }
 
-        private IFileShareHelper Resolve(bool fromConfiguration, string share, string temp) => Resolve(s =>
+        private IFileShareHelper Resolve(bool fromConfiguration, string share, string temp, string key = null) => Resolve(s =>
         {
             if (fromConfiguration)
             {
                 s.AddNasShare(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
                 {
                     ["Share"] = share,
-                    ["Temp"] = temp
+                    ["Temp"] = temp,
+                    ["Key"] = key
                 }).Build());
             }
             else
@@ -48,6 +49,20 @@ namespace Tests
                 });
             }
         });
+
+        private void UseKey(string key) => Resolve(true, Path.Combine(_root, "share"), Path.Combine(_root, "temp"), key);
+
+        private byte[] EncryptWithKey(string key, byte[] plain)
+        {
+            UseKey(key);
+            var encrypted = new MemoryStream();
+            using (var crypto = encrypted.EncryptStream())
+            {
+                crypto.Write(plain);
+            }
+
+            return encrypted.ToArray();
+        }
 
         [Theory]
         [InlineData(false)]
@@ -145,13 +160,9 @@ namespace Tests
         public void EncryptStream_DecryptStream_RoundTrip()
         {
             var plain = Encoding.UTF8.GetBytes("a document of the share, long enough for two blocks");
-            var encrypted = new MemoryStream();
-            using (var crypto = encrypted.EncryptStream())
-            {
-                crypto.Write(plain);
-            }
+            Assert.NotEqual(EncryptWithKey("other-k!", plain), EncryptWithKey("share-k!", plain));
 
-            var bytes = encrypted.ToArray();
+            var bytes = EncryptWithKey("share-k!", plain);
             Assert.NotEqual(plain, bytes.Take(plain.Length));
             using (var decrypted = new MemoryStream(bytes).DecryptStream())
             {
@@ -164,6 +175,7 @@ namespace Tests
         public void DecryptStream_OfPlainData_GivesTheDataBack()
         {
             var plain = Encoding.UTF8.GetBytes("plain text, never encrypted");
+            UseKey("share-k!");
             var stream = new MemoryStream(plain);
             var result = stream.DecryptStream();
             Assert.Same(stream, result);
@@ -178,9 +190,11 @@ namespace Tests
             var path = Path.Combine(_root, "doc.txt");
             var plain = Encoding.UTF8.GetBytes("file content of the share");
             File.WriteAllBytes(path, plain);
+            UseKey("share-k!");
 
             new FileInfo(path).EncryptFile();
             Assert.NotEqual(plain, File.ReadAllBytes(path));
+            File.WriteAllText(path + ".tmp", "a longer temp file left by an earlier decryption");
             new FileInfo(path).DecryptFile();
             Assert.Equal(plain, File.ReadAllBytes(path));
 

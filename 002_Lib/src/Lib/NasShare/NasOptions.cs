@@ -9,6 +9,12 @@ namespace Lib.NasShare
 
         public string Temp { get; set; }
 
+        /// <summary>
+        /// The key of StreamExtensions' encryption, as text; files encrypted before stay readable
+        /// only with the key they were encrypted with.
+        /// </summary>
+        public string Key { get; set; }
+
         internal void EnsureDirectoriesCreate()
         {
             if (string.IsNullOrWhiteSpace(Share))

@@ -7,7 +7,8 @@ namespace Lib.NasShare
 {
     public static class StreamExtensions
     {
-        public static byte[] Key = new UnicodeEncoding().GetBytes("CHANGEME");
+        // Set from NasOptions.Key when the options are built (AddNasShare).
+        public static byte[] Key;
 
         public const string Password = "CHANGEME";
 
@@ -76,7 +77,7 @@ namespace Lib.NasShare
             var tmp = fileFullName + ".tmp";
             using (var fsIn = file.OpenRead())
             {
-                using (var fsOut = new FileStream(tmp, FileMode.OpenOrCreate))
+                using (var fsOut = new FileStream(tmp, FileMode.Create))
                 {
                     try
                     {
@@ -89,6 +90,8 @@ namespace Lib.NasShare
                     }
                     catch (CryptographicException)
                     {
+                        fsOut.Dispose();
+                        System.IO.File.Delete(tmp);
                         return;
                     }
                 }

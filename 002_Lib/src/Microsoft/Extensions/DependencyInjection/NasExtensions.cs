@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using Lib.NasShare;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Options;
@@ -24,6 +25,10 @@ namespace Microsoft.Extensions.DependencyInjection
             services.PostConfigure<NasOptions>(options =>
             {
                 options.EnsureDirectoriesCreate();
+                if (options.Key != null)
+                {
+                    StreamExtensions.Key = new UnicodeEncoding().GetBytes(options.Key);
+                }
             });
             services.AddSingleton<IFileShareHelper, FileShareHelper>();
         }
