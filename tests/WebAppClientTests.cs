@@ -53,7 +53,7 @@ namespace Tests
         public void SignIn_Refuses_AWrongPassword_AServerThatDoesNotAnswer_AndADongleUser()
         {
             Assert.Throws<AuthenticationException>(() => new WebAppClient(_standIn.WebApp, "alice", "wrong"));
-            Assert.Throws<InvalidOperationException>(() => new WebAppClient($"http://127.0.0.1:{StandInFixture.FreePort()}/", "alice", "alice-pwd"));
+            Assert.Throws<AuthenticationException>(() => new WebAppClient($"http://127.0.0.1:{StandInFixture.FreePort()}/", "alice", "alice-pwd"));
             Assert.Throws<DongleIsNotFoundException>(() => new WebAppClient(_standIn.WebApp, "dongle", "dongle-pwd"));
         }
     }

@@ -16,13 +16,26 @@ namespace System.Management
         public object this[string propertyName] => _properties[propertyName];
     }
 
-    public class ManagementObjectSearcher
+    // A query's results. This stand-in holds no WMI handles, so disposing it or its searcher
+    // releases nothing.
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        public void Dispose()
+        {
+        }
+    }
+
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string _query;
 
         public ManagementObjectSearcher(string queryString) => _query = queryString;
 
-        public List<ManagementObject> Get()
+        public void Dispose()
+        {
+        }
+
+        public ManagementObjectCollection Get()
         {
             if (_query.Contains("Win32_NetworkAdapter", StringComparison.OrdinalIgnoreCase))
             {
@@ -37,9 +50,9 @@ namespace System.Management
             throw new NotSupportedException("WMI query not answered by this stand-in: " + _query);
         }
 
-        private static List<ManagementObject> NetworkAdapters()
+        private static ManagementObjectCollection NetworkAdapters()
         {
-            var result = new List<ManagementObject>();
+            var result = new ManagementObjectCollection();
             if (!Directory.Exists("/sys/class/net"))
             {
                 return result;
@@ -62,9 +75,9 @@ namespace System.Management
 
         // One object per processor entry; ProcessorId is the CPU signature (stepping, model and
         // family as the processor reports them) in hex, prefixed by its vendor.
-        private static List<ManagementObject> Processors()
+        private static ManagementObjectCollection Processors()
         {
-            var result = new List<ManagementObject>();
+            var result = new ManagementObjectCollection();
             if (!File.Exists("/proc/cpuinfo"))
             {
                 return result;

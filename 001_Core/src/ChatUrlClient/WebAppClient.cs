@@ -70,19 +70,22 @@ namespace ChatUrlClient
             }
             catch (AggregateException ae)
             {
-
-                // Blocking on .Result wraps request failures in AggregateException, so this branch
-                // catches them before the HttpRequestException branch does, and only the inner
-                // message survives.
-                throw new InvalidOperationException(ae.InnerException.Message);
+                httpClient.Dispose();
+                // Blocking on .Result wraps request failures in AggregateException: they give the
+                // same AuthenticationException as a failed status, and the cause stays inside.
+                throw ae.InnerException is HttpRequestException
+                    ? new AuthenticationException(ae.InnerException.Message, ae.InnerException)
+                    : new InvalidOperationException(ae.InnerException.Message, ae.InnerException);
             }
             catch (HttpRequestException ex)
             {
+                httpClient.Dispose();
                 throw new AuthenticationException(ex.Message);
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
-                throw ex;
+                httpClient.Dispose();
+                throw;
             }
             return httpClient;
 

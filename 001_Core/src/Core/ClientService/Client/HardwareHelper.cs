@@ -20,13 +20,14 @@ namespace Core.ClientService.Client
 
         private static string GetNetCardMacAddress()
         {
-            var search = new ManagementObjectSearcher(
+            using var search = new ManagementObjectSearcher(
                 "SELECT * FROM Win32_NetworkAdapter WHERE ((MACAddress Is Not NULL) AND (Manufacturer <> 'Microsoft'))"
             );
             var mac = string.Empty;
             // Each match overwrites the previous one, so with several adapters only the last
             // enumerated MAC is returned.
-            foreach (var o in search.Get())
+            using var adapters = search.Get();
+            foreach (var o in adapters)
             {
                 var mo = (ManagementObject)o;
                 mac = mo["MACAddress"].ToString().Trim();
@@ -37,10 +38,11 @@ namespace Core.ClientService.Client
 
         private static string GetCpuSerialNumber()
         {
-            var cpuIc = new ManagementObjectSearcher("Select * From Win32_Processor");
+            using var cpuIc = new ManagementObjectSearcher("Select * From Win32_Processor");
             var cpu = string.Empty;
             // On a machine with several processors the last ProcessorId wins.
-            foreach (var o in cpuIc.Get())
+            using var processors = cpuIc.Get();
+            foreach (var o in processors)
             {
                 var mo = (ManagementObject)o;
                 cpu = mo["ProcessorId"].ToString().Trim();
