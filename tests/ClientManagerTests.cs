@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
@@ -12,6 +13,7 @@ using Core.ClientService.Model;
 using Core.Model;
 using Core.Model.PdfConvert;
 using NetRpc;
+using NetRpc.Contract;
 using NetRpc.Grpc;
 using Server;
 using Xunit;
@@ -297,6 +299,13 @@ namespace Tests
             Assert.Equal(2, (await ClientManager.CorpusPairAnalyzeAsync(pairs)).PairCount);
             await ClientManager.AddCorpusPairsAsync(new ImportCorpusPairs());
             await ClientManager.ImportMemoryLibAsync(1, pairs);
+
+            // Each fault the contract declares, but the cancellation the RPC carries itself, is
+            // registered under a status and error code of its own.
+            var defines = typeof(IClientService).GetCustomAttributes<FaultExceptionDefineAttribute>().ToList();
+            Assert.Equal(defines.Count, defines.Select(d => (d.StatusCode, d.ErrorCode)).Distinct().Count());
+            Assert.All(typeof(IClientService).GetMethods().SelectMany(m => m.GetCustomAttributes<FaultExceptionAttribute>())
+                .Where(f => f.DetailType != typeof(TaskCanceledException)), f => Assert.Contains(defines, d => d.DetailType == f.DetailType));
         }
 
         [Fact]

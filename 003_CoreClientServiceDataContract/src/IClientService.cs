@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 namespace Core.ClientService.DataContract
 {
     // Every fault type a method lists must also be registered below with a status code and an
-    // error code. The pair is what tells one fault from another on the wire. Codes 202/1 to 202/33
+    // error code. The pair is what tells one fault from another on the wire. Codes 202/1 to 202/36
     // are already taken and shared across all methods, so a new fault needs an unused pair.
     // Renumbering an existing entry would change how clients that are already deployed read that
     // fault.
@@ -54,6 +54,9 @@ namespace Core.ClientService.DataContract
     [FaultExceptionDefine(typeof(WebAppClientException), 202, 31)]
     [FaultExceptionDefine(typeof(FileTooLargeException), 202, 32)]
     [FaultExceptionDefine(typeof(TranslateReachLimitException), 202, 33)]
+    [FaultExceptionDefine(typeof(MemoryLibAlreadyExistException), 202, 34)]
+    [FaultExceptionDefine(typeof(MemoryItemAlreadyExistException), 202, 35)]
+    [FaultExceptionDefine(typeof(CorpusAnalyzeException), 202, 36)]
     [FaultExceptionDefine(typeof(AuthenticationException), 400, 1, "auth2.0 failed. eg. b")]
     public interface IClientService
     {
@@ -550,8 +553,6 @@ namespace Core.ClientService.DataContract
         [SecurityApiKey("sid")]
         Task<List<LanguageTypeInfo>> GetUserLanguageTypeList(string lang = null);
 
-        // CorpusAnalyzeException is declared with 400 but has no FaultExceptionDefine entry on the
-        // interface, and the same is true for the memory library "AlreadyExist" faults.
         [FaultException(typeof(CorpusAnalyzeException), 400)]
         [FaultException(typeof(UserNotLoginedException))]
         [FaultException(typeof(UserLoginedOnOtherPlaceException))]
