@@ -20,16 +20,16 @@ namespace Core.Model
     }
 
     /// <summary>
-    /// A progress report whose step is one of T's; i2 is the inner step this step is made of.
+    /// A progress report whose step is one of T's; inner is the inner step this step is made of.
     /// </summary>
     public class StepInfo<T> : StepInfo where T : Enum
     {
-        public StepInfo(T step, double progress = 0, string message = null, StepInfo i2 = null)
+        public StepInfo(T step, double progress = 0, string message = null, StepInfo inner = null)
         {
             base.Step = Convert.ToInt32(step);
             Progress = progress;
             Message = message;
-            Inner = i2;
+            Inner = inner;
         }
 
         public new T Step => (T)Enum.ToObject(typeof(T), base.Step);

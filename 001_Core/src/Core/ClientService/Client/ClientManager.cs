@@ -262,7 +262,7 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 				using (new UberTraceId(_clientProxy.AdditionContextHeader))
 				{
 					var count = await PreTranslateFileAsync(param, 
-						by => cb.SetAsync(CS_MergeTranslateStep.PreTranslateFile, by),
+						step => cb.SetAsync(CS_MergeTranslateStep.PreTranslateFile, step),
 						token);
 					splitCount?.Invoke(count);
 					var mStep = Prog.Get_CS_MergeTranslateStep(count);
@@ -270,14 +270,14 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 					for (var i = 0; i < count; i++)
 					{
 						tgtPath = await PolicyTranslateFileAsync(param.SrcFullPath, i, param.TgtDir,
-							e => cb.SetAsync(mStep, i, e), token, param.EngineType);
+							step => cb.SetAsync(mStep, i, step), token, param.EngineType);
 						splitFileTranslated?.Invoke(tgtPath);
 					}
 
 					if (NeedMergeFile(tgtPath, count))
 					{
 						tgtPath = await MergeFileAsync(param.TgtDir, 
-							@do => cb.SetAsync(CS_MergeTranslateStep.MergeFile, @do), token, param.EngineType);
+							step => cb.SetAsync(CS_MergeTranslateStep.MergeFile, step), token, param.EngineType);
 					}
 
 					await cb.SetAsync(CS_MergeTranslateStep.Completed, 100);
@@ -305,7 +305,7 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 					IsStretchFullWidthSpace = param.IsStretchFullWidthSpace,
 					TranslatedStatusFilterConditions = param.TranslatedStatusFilterConditions,
 				}, stream, 
-					by => cb.SetAsync(CS_PreTranslateStep.UploadFile, @by.Step, @by.Progress, @by.Message), token);
+					step => cb.SetAsync(CS_PreTranslateStep.UploadFile, step.Step, step.Progress, step.Message), token);
 				return result.Count;
 			}
 		}
@@ -319,11 +319,11 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 			{
 				Index = index,
 				EngineType = engineType
-			}, e => cb.SetAsync(CS_TranslateStep.DownloadFile,100, e), token);
+			}, step => cb.SetAsync(CS_TranslateStep.DownloadFile,100, step), token);
 			var tgtPath = CombineTgtPath(tgtDir, GetTgtFileName(fileResult.Name, engineType)).GetNotExistFilePath();
 			using (var stream = fileResult.Data)
 			{
-				await DownloadAsync(stream, tgtPath, e => cb.SetAsync(CS_TranslateStep.DownloadFile, e), token);
+				await DownloadAsync(stream, tgtPath, progress => cb.SetAsync(CS_TranslateStep.DownloadFile, progress), token);
 			}
 
 			return tgtPath;
@@ -348,11 +348,7 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 						Log.Warn($"【翻译:{name}】执行了{retryCount}次，最终失败了！");
 					}
 				})
-				.ExecuteAsync(async () =>
-				{
-					var resultTask = await TranslateFileAsync(index, tgtDir, cb,token, engineType);
-					return resultTask;
-				});
+				.ExecuteAsync(() => TranslateFileAsync(index, tgtDir, cb,token, engineType));
 			return result;
 		}
 
@@ -365,12 +361,12 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 			var fileResult = await Proxy.MergeFileAsync(new MergeFileParam
 			{
 				EngineType = engineType
-			}, e => cb.SetAsync(CS_MergeFileStep.Merge,100, e), token);
+			}, step => cb.SetAsync(CS_MergeFileStep.Merge,100, step), token);
 			var tgtPath = CombineTgtPath(tgtDir, GetTgtFileName(fileResult.Name, engineType)).GetNotExistFilePath();
 			using (var stream = fileResult.Data)
 			{
 				await DownloadAsync(stream, tgtPath,
-					e => cb.SetAsync(CS_MergeFileStep.DownloadFile,e), token);
+					progress => cb.SetAsync(CS_MergeFileStep.DownloadFile,progress), token);
 			}
 
 			return tgtPath;
@@ -633,16 +629,16 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 						BlockSize = blockSize,
 					},
 					File.Open(srcFullPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite),
-					async i =>
+					async step =>
 					{
 						var result = await Proxy
-													.GetFileResult(i);
+													.GetFileResult(step);
 						using (var stream = result.Data)
 						{
 							await DownloadAsync(
                                     stream,
                                     CombineTgtPath(tgtDir, result.Name).GetNotExistFilePath(),
-							i2 => cb.SetAsync(CS_PdfConvertStep.DownloadFile, i2)
+							progress => cb.SetAsync(CS_PdfConvertStep.DownloadFile, progress)
 							, token);
 						}
 
@@ -666,15 +662,15 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 						InputFileName = Path.GetFileName(srcFullPath),
 					},
 					File.Open(srcFullPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite),
-					async i =>
+					async step =>
 					{
 						var result = await Proxy
-													.GetFileResult(i);
+													.GetFileResult(step);
 						using (var stream = result.Data)
 						{
 							await DownloadAsync(stream,
 								CombineTgtPath(tgtDir, result.Name).GetNotExistFilePath(),
-								i2 => cb.SetAsync(CS_PdfConvertStep.DownloadFile, i2), token);
+								progress => cb.SetAsync(CS_PdfConvertStep.DownloadFile, progress), token);
 						}
 
 						await cb.SetAsync(CS_PdfConvertStep.Completed, 100);
@@ -697,15 +693,15 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 						InputFileName = Path.GetFileName(srcFullPath),
 					},
 					File.Open(srcFullPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite),
-					async i =>
+					async step =>
 					{
 						var result = await Proxy
-													.GetFileResult(i);
+													.GetFileResult(step);
 						using (var stream = result.Data)
 						{
 							await DownloadAsync(stream,
 								CombineTgtPath(tgtDir, result.Name).GetNotExistFilePath(),
-								i2 => cb.SetAsync(CS_PdfConvertStep.DownloadFile, i2), token);
+								progress => cb.SetAsync(CS_PdfConvertStep.DownloadFile, progress), token);
 						}
 
 						await cb.SetAsync(CS_PdfConvertStep.Completed, 100);
@@ -730,15 +726,15 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 						PageNumList = pageNumList,
 					},
 					File.Open(srcFullPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite),
-					async i =>
+					async step =>
 					{
 						var result = await Proxy
-													.GetFileResult(i);
+													.GetFileResult(step);
 						using (var stream = result.Data)
 						{
 							await DownloadAsync(stream,
 								CombineTgtPath(tgtDir, result.Name).GetNotExistFilePath(),
-								i2 => cb.SetAsync(CS_PdfConvertStep.DownloadFile, i2), token);
+								progress => cb.SetAsync(CS_PdfConvertStep.DownloadFile, progress), token);
 						}
 
 						await cb.SetAsync(CS_PdfConvertStep.Completed, 100);
@@ -763,15 +759,15 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 						RotateList = rotateList
 					},
 					File.Open(srcFullPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite),
-					async i =>
+					async step =>
 					{
 						var result = await Proxy
-													.GetFileResult(i);
+													.GetFileResult(step);
 						using (var stream = result.Data)
 						{
 							await DownloadAsync(stream,
 								CombineTgtPath(tgtDir, result.Name).GetNotExistFilePath(),
-								i2 => cb.SetAsync(CS_PdfConvertStep.DownloadFile, i2), token);
+								progress => cb.SetAsync(CS_PdfConvertStep.DownloadFile, progress), token);
 						}
 
 						await cb.SetAsync(CS_PdfConvertStep.Completed, 100);
@@ -795,15 +791,15 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 						PageNumList = pageNumList
 					},
 					File.Open(srcFullPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite),
-					async i =>
+					async step =>
 					{
 						var result = await Proxy
-													.GetFileResult(i);
+													.GetFileResult(step);
 						using (var stream = result.Data)
 						{
 							await DownloadAsync(stream,
 								CombineTgtPath(tgtDir, result.Name).GetNotExistFilePath(),
-								i2 => cb.SetAsync(CS_PdfConvertStep.DownloadFile, i2), token);
+								progress => cb.SetAsync(CS_PdfConvertStep.DownloadFile, progress), token);
 						}
 
 						await cb.SetAsync(CS_PdfConvertStep.Completed, 100);
@@ -826,20 +822,20 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 						InputFileNameList = srcFullPathList.Select(Path.GetFileName)
 															 .ToList()
 					},
-					new List<Stream>(srcFullPathList.Select(i => File.Open(i,
+					new List<Stream>(srcFullPathList.Select(path => File.Open(path,
 						FileMode.Open,
 						FileAccess.Read,
 						FileShare.ReadWrite))),
-					async i =>
+					async step =>
 					{
 						var result = await Proxy
-													.GetFileResult(i);
+													.GetFileResult(step);
 						using (var stream = result.Data)
 						{
 							await DownloadAsync(
                                 stream,
                                 CombineTgtPath(tgtDir, result.Name).GetNotExistFilePath(),
-								i2 => cb.SetAsync(CS_PdfConvertStep.DownloadFile, i2),
+								progress => cb.SetAsync(CS_PdfConvertStep.DownloadFile, progress),
 								token);
 						}
 
@@ -861,20 +857,20 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 					InputFileNameList =
 						srcFullPathList.Select(Path.GetFileName).ToList()
 				},
-				new List<Stream>(srcFullPathList.Select(i => File.Open(i,
+				new List<Stream>(srcFullPathList.Select(path => File.Open(path,
 					FileMode.Open,
 					FileAccess.Read,
 					FileShare.ReadWrite))),
-				async i =>
+				async step =>
 				{
 					var result = await Proxy
-												.GetFileResult(i);
+												.GetFileResult(step);
 					using (var stream = result.Data)
 					{
 						await DownloadAsync(
 							stream,
 							CombineTgtPath(tgtDir, result.Name).GetNotExistFilePath(),
-							i2 => cb.SetAsync(CS_PdfConvertStep.DownloadFile, i2), token);
+							progress => cb.SetAsync(CS_PdfConvertStep.DownloadFile, progress), token);
 					}
 
 					await cb.SetAsync(CS_PdfConvertStep.Completed, 100);
@@ -895,15 +891,15 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 					PageNumList = pageNumList
 				},
 				File.Open(srcFullPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite),
-				async i =>
+				async step =>
 				{
 					var result = await Proxy
-												.GetFileResult(i);
+												.GetFileResult(step);
 					using (var stream = result.Data)
 					{
 						await DownloadAsync(stream,
 							CombineTgtPath(tgtDir, result.Name).GetNotExistFilePath(),
-							i2 => cb.SetAsync(CS_PdfConvertStep.DownloadFile,i2), token);
+							progress => cb.SetAsync(CS_PdfConvertStep.DownloadFile,progress), token);
 					}
 
 					await cb.SetAsync(CS_PdfConvertStep.Completed, 100);
@@ -925,9 +921,9 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 						InputFileName = Path.GetFileName(srcFullPath)
 					},
 					stream,
-					async i =>
+					async step =>
 					{
-						await cb.SetAsync(CS_PdfConvertStep.UploadFile, i.Step, i.Progress, i.Message);
+						await cb.SetAsync(CS_PdfConvertStep.UploadFile, step.Step, step.Progress, step.Message);
 					},
 					token);
 				await cb.SetAsync(CS_PdfConvertStep.Completed, 100);
@@ -953,15 +949,15 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 						ModifyPwd = modifyPwd
 					},
 					File.Open(srcFullPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite),
-					async i =>
+					async step =>
 					{
 						var result = await Proxy
-													.GetFileResult(i);
+													.GetFileResult(step);
 						using (var stream = result.Data)
 						{
 							await DownloadAsync(stream,
 								CombineTgtPath(tgtDir, result.Name).GetNotExistFilePath(),
-								i2 => cb.SetAsync(CS_PdfConvertStep.DownloadFile, i2), token);
+								progress => cb.SetAsync(CS_PdfConvertStep.DownloadFile, progress), token);
 						}
 
 						await cb.SetAsync(CS_PdfConvertStep.Completed, 100);
@@ -988,15 +984,15 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 						ModifyPwd = modifyPwd
 					},
 					File.Open(srcFullPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite),
-					async i =>
+					async step =>
 					{
 						var result = await Proxy
-													.GetFileResult(i);
+													.GetFileResult(step);
 						using (var stream = result.Data)
 						{
 							await DownloadAsync(stream,
 								CombineTgtPath(tgtDir, result.Name).GetNotExistFilePath(),
-								i2 => cb.SetAsync(CS_PdfConvertStep.DownloadFile, i2), token);
+								progress => cb.SetAsync(CS_PdfConvertStep.DownloadFile, progress), token);
 						}
 
 						await cb.SetAsync(CS_PdfConvertStep.Completed, 100);
@@ -1044,7 +1040,6 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 			Func<StepInfo<CS_TranslateStep>, Task> cb = null,
 			CancellationToken token = default(CancellationToken))
 		{
-			string result;
 			var fileResult = await Proxy.TranslateFileByFileLibIdAsync(
 				new ExportFileParam()
 				{
@@ -1054,16 +1049,15 @@ KxKTxcYkDgjN9xjH9g6Fi/NYATkICYQ+d1+P9N28Os3MKo+vouYC/GvS
 				    TranslateMode = translateMode,
                     CurrUiLanguage = BasicInfo.UiLanguageType
 				},
-				i => cb?.Invoke(new StepInfo<CS_TranslateStep>(CS_TranslateStep.DownloadFile,i2: i)),
+				step => cb?.Invoke(new StepInfo<CS_TranslateStep>(CS_TranslateStep.DownloadFile,inner: step)),
 				token);
 			var zipFullPath = CombineTgtPath(tgtDir, fileResult.Name).GetNotExistFilePath();
 			using (var stream = fileResult.Data)
 			{
-				await DownloadAsync(stream, zipFullPath,e=> cb.SetAsync(CS_TranslateStep.DownloadFile, e), token);
+				await DownloadAsync(stream, zipFullPath,progress=> cb.SetAsync(CS_TranslateStep.DownloadFile, progress), token);
 			}
-			result = zipFullPath;
 
-			return result;
+			return zipFullPath;
 		}
 
 		public static async Task<IList<DomainTypeItem>> GetDomainTypesListAsync(string lang = null)
