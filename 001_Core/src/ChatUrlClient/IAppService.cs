@@ -1,7 +1,5 @@
-#pragma warning disable 1591
 namespace ChatUrlClient
 {
-    using System = global::System;
     using Core.Model;
 
     using System.Threading.Tasks;
@@ -11,11 +9,10 @@ namespace ChatUrlClient
     /// </summary>
     public interface IAppService
     {
-        Task<System.String> CreateChatUrlAsync(System.String type,
-            Core.Model.LanguageType? lang = null);
+        Task<string> CreateChatUrlAsync(string type,
+            LanguageType? lang = null);
         
-        Task<System.String> CreateThirdPartyChatUrlAsync(
-            Core.Model.ProductType productType, Core.Model.LanguageType? lang);
+        Task<string> CreateThirdPartyChatUrlAsync(
+            ProductType productType, LanguageType? lang);
     }
 }
-#pragma warning restore 1591

@@ -38,9 +38,7 @@ namespace ChatUrlClient
 
         private static HttpClient Create(string baseAddress, string account, string pwd)
         {
-            HttpClient httpClient = null;
-
-            httpClient = HttpClientFactory.Create(new HttpClientHandler());
+            var httpClient = HttpClientFactory.Create(new HttpClientHandler());
             httpClient.BaseAddress = new Uri(baseAddress);
             try
             {
@@ -93,21 +91,21 @@ namespace ChatUrlClient
         }
         private static string ByteToHexStr(byte[] bytes)
         {
-            string returnStra = "";
+            string hex = "";
             if (bytes != null)
             {
                 for (int i = 0; i < bytes.Length; i++)
                 {
                     // Two uppercase hex digits per byte, e.g. {0x0A, 0xFF} gives "0AFF"; null or
                     // empty input gives an empty string.
-                    returnStra += bytes[i].ToString("X2");
+                    hex += bytes[i].ToString("X2");
                 }
             }
-            return returnStra;
+            return hex;
         }
-        string CreatUrl(string apiNam)
+        string CreateUrl(string apiName)
         {
-            return prefix + apiNam;
+            return prefix + apiName;
         }
 
         public async Task<string> CreateChatUrlAsync(string type, LanguageType? lang = null)
@@ -120,7 +118,7 @@ namespace ChatUrlClient
             }
             // The method name doubles as the API action name, so renaming the method changes the
             // requested endpoint.
-            var url = CreatUrl($"{nameof(CreateChatUrlAsync)}?{query.ToString()}");
+            var url = CreateUrl($"{nameof(CreateChatUrlAsync)}?{query.ToString()}");
             var response = await httpClient.GetAsync(url);
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsAsync<string>();
@@ -134,7 +132,7 @@ namespace ChatUrlClient
             {
                 query.Add("lang", ((int)lang.Value).ToString());
             }
-            var url = CreatUrl($"{nameof(CreateThirdPartyChatUrlAsync)}?{query.ToString()}");
+            var url = CreateUrl($"{nameof(CreateThirdPartyChatUrlAsync)}?{query.ToString()}");
             var response = await httpClient.GetAsync(url);
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsAsync<string>();
@@ -149,7 +147,7 @@ namespace ChatUrlClient
                 // methods send its integer value.
                 query += $"&lang={lang}";
             }
-            var response = await httpClient.GetAsync(CreatUrl(nameof(CreateTranslatedEditUrlAsync)) + query);
+            var response = await httpClient.GetAsync(CreateUrl(nameof(CreateTranslatedEditUrlAsync)) + query);
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsAsync<string>();
         }
@@ -163,7 +161,7 @@ namespace ChatUrlClient
                 query.Add("lang", ((int)lang.Value).ToString());
             }
             query.Add("fileId", fileId.ToString());
-            var url = CreatUrl($"{nameof(CreateThirdPartyTranslatedEditUrlAsync)}?{query.ToString()}");
+            var url = CreateUrl($"{nameof(CreateThirdPartyTranslatedEditUrlAsync)}?{query.ToString()}");
             var response = await httpClient.GetAsync(url);
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsAsync<string>();
@@ -176,7 +174,7 @@ namespace ChatUrlClient
                 query.Add("lang", ((int)lang.Value).ToString());
             }
             // With no language the query is empty and the URL ends in a bare "?".
-            var url = CreatUrl($"{nameof(CreateAlignUrlAsync)}?{query.ToString()}");
+            var url = CreateUrl($"{nameof(CreateAlignUrlAsync)}?{query.ToString()}");
             var response = await httpClient.GetAsync(url);
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsAsync<string>();
