@@ -29,7 +29,7 @@ namespace Lib.NasShare
 
             Directory.CreateDirectory(Share);
 
-            Temp = Path.Combine(Path.Combine(Path.GetTempPath()), Temp);
+            Temp = Path.Combine(Path.GetTempPath(), Temp);
             Directory.CreateDirectory(Temp);
         }
     }

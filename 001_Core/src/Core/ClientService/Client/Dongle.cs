@@ -39,13 +39,13 @@ namespace Core.ClientService.Client
                 throw new DonglePasswordIsWrongException();
             }
 
-            var nUserDataSize = Encoding.UTF8.GetBytes(token);
+            var tokenBytes = Encoding.UTF8.GetBytes(token);
             // The result buffer has the same length as the input bytes.
-            var result = new byte[nUserDataSize.Length];
+            var result = new byte[tokenBytes.Length];
 
             // The length is converted to ushort, so a token over 65535 UTF-8 bytes throws an
             // OverflowException before the native call.
-            if (Vikey3DesEncrypt(0, Convert.ToUInt16(nUserDataSize.Length), nUserDataSize, result)
+            if (Vikey3DesEncrypt(0, Convert.ToUInt16(tokenBytes.Length), tokenBytes, result)
                 != 0)
             {
                 throw new DongleEncryptException();

@@ -38,10 +38,10 @@ namespace Core.ClientService.Client
 
         private static string GetCpuSerialNumber()
         {
-            using var cpuIc = new ManagementObjectSearcher("Select * From Win32_Processor");
+            using var search = new ManagementObjectSearcher("Select * From Win32_Processor");
             var cpu = string.Empty;
             // On a machine with several processors the last ProcessorId wins.
-            using var processors = cpuIc.Get();
+            using var processors = search.Get();
             foreach (var o in processors)
             {
                 var mo = (ManagementObject)o;

@@ -11,9 +11,9 @@ namespace Core.ClientService.Client
     {
         private const string UberTraceIdStr = "uber-trace-id";
 
-        private readonly Dictionary<string, Object> _header;
+        private readonly Dictionary<string, object> _header;
 
-        public UberTraceId(Dictionary<string, Object> header)
+        public UberTraceId(Dictionary<string, object> header)
         {
             try
             {
@@ -22,10 +22,10 @@ namespace Core.ClientService.Client
                 var spanId = new SpanId(traceId);
                 var spanContext = new SpanContext(traceId, spanId, default(SpanId),
                     SpanContextFlags.Sampled);
-                var spantCtx = spanContext.ContextAsString();
+                var spanCtx = spanContext.ContextAsString();
                 // Add throws if the header already holds this key, so instances must not be nested
                 // on the same dictionary.
-                _header.Add(UberTraceIdStr, spantCtx);
+                _header.Add(UberTraceIdStr, spanCtx);
             }
             catch (Exception e)
             {
